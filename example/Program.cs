@@ -19,8 +19,9 @@ GameObject boat = UnityEngine.Object.Instantiate(PrefabManager.Instance.GetPrefa
 GameObject placed = UnityEngine.Object.Instantiate(PrefabManager.Instance.GetPrefab("SteamBoat_Piece"));
 Describe(boat);
 Describe(placed);
-Piece piece = PieceManager.Instance.GetPiece("SteamBoat_Piece").Piece;
-Console.WriteLine($"Byggestykke: {piece.m_name} ({piece.m_description}), bord {PieceManager.Instance.GetPiece("SteamBoat_Piece").PieceTable}, kategori {piece.m_category}");
+Jotunn.Entities.CustomPiece customPiece = PieceManager.Instance.GetPiece("SteamBoat_Piece");
+Piece piece = customPiece.Piece;
+Console.WriteLine($"Byggestykke: {piece.m_name} ({piece.m_description}), bord {customPiece.PieceTable}, kategori {piece.m_category}");
 Console.WriteLine("  Koster: " + string.Join(", ", piece.m_resources.Select(r => $"{r.m_resItem} {r.m_amount}" + (r.m_recover ? " (gives tilbage)" : ""))));
 
 Humanoid viking = new GameObject("Player").AddComponent<Humanoid>();
@@ -28,13 +29,12 @@ viking.GetInventory().AddItem("$item_coal", coal);
 Transform boilerPoint = boat.transform.Find("SteamBoilerInteract");
 Interactable boiler = boilerPoint.GetComponent<Interactable>();
 Hoverable hover = boilerPoint.GetComponent<Hoverable>();
+bool taken;
 do
 {
-    bool taken = boiler.Interact(viking, false, false);
+    taken = boiler.Interact(viking, false, false);
     Console.WriteLine($"Læg kul i: {(taken ? "taget" : "afvist")}, kul i tasken {viking.GetInventory().CountItems("$item_coal")}; {hover.GetHoverText().Replace("\n", " | ")}");
-    if (!taken)
-        break;
-} while (true);
+} while (taken);
 
 Ship ship = boat.GetComponent<Ship>();
 while (ship.GetSpeedSetting() != Ship.Speed.Full)

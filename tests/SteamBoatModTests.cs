@@ -214,38 +214,39 @@ public class SteamBoatModTests
         Assert.Equal(0.1f * 10f * 500f / 1000f, speedWhenEmpty, 4);
     }
 
-    private static (Humanoid, SteamEngineInteractable) Boiler(int coal, out GameObject boat)
+    private static Humanoid Viking(int coal)
     {
-        boat = UnityEngine.Object.Instantiate(Prefab("SteamBoat"));
         Humanoid viking = new GameObject("Player").AddComponent<Humanoid>();
         viking.GetInventory().AddItem("$item_coal", coal);
-        return (viking, boat.transform.Find("SteamBoilerInteract").GetComponent<SteamEngineInteractable>());
+        return viking;
     }
+
+    private static SteamEngineInteractable BoilerOf(GameObject boat) =>
+        boat.transform.Find("SteamBoilerInteract").GetComponent<SteamEngineInteractable>();
 
     [Fact]
     public void Boiler_TakesOneCoalFromTheInventoryAndShowsTheCount()
     {
-        Start();
-        (Humanoid viking, SteamEngineInteractable boiler) = Boiler(3, out GameObject boat);
+        GameObject boat = Spawn(Ship.Speed.Stop, 0f);
+        Humanoid viking = Viking(3);
 
-        Assert.True(boiler.Interact(viking, false, false));
-        Assert.True(boiler.Interact(viking, false, false));
+        Assert.True(BoilerOf(boat).Interact(viking, false, false));
+        Assert.True(BoilerOf(boat).Interact(viking, false, false));
 
         Assert.Equal(1, viking.GetInventory().CountItems("$item_coal"));
         Assert.Equal(2f, boat.GetComponent<SteamEngine>().m_coal);
-        Assert.Equal("Dampkedel\nKul: 2\n[E] Læg kul i", boiler.GetHoverText());
+        Assert.Equal("Dampkedel\nKul: 2\n[E] Læg kul i", BoilerOf(boat).GetHoverText());
     }
 
     [Fact]
     public void Boiler_RefusesWithoutCoalOnAHeldKeyOrThroughUseItem()
     {
-        Start();
-        (Humanoid empty, SteamEngineInteractable boiler) = Boiler(0, out GameObject boat);
-        (Humanoid stocked, _) = Boiler(1, out _);
+        GameObject boat = Spawn(Ship.Speed.Stop, 0f);
+        Humanoid stocked = Viking(1);
 
-        Assert.False(boiler.Interact(empty, false, false));
-        Assert.False(boiler.Interact(stocked, true, false));
-        Assert.False(boiler.UseItem(stocked, null));
+        Assert.False(BoilerOf(boat).Interact(Viking(0), false, false));
+        Assert.False(BoilerOf(boat).Interact(stocked, true, false));
+        Assert.False(BoilerOf(boat).UseItem(stocked, null));
 
         Assert.Equal(1, stocked.GetInventory().CountItems("$item_coal"));
         Assert.Equal(0f, boat.GetComponent<SteamEngine>().m_coal);
