@@ -11,7 +11,7 @@ namespace SteamBoatMod
         // Valheim's name for coal in an inventory.
         private const string CoalItemName = "$item_coal";
 
-        // Looked up on each use, since this point sits on the boat that owns the engine.
+        // Looked up on each use, so every copy of the boat feeds the engine on its own root.
         private SteamEngine Engine => transform.parent.GetComponent<SteamEngine>();
 
         public string GetHoverName()
